@@ -112,7 +112,8 @@ namespace Torrimex.Navsuite.Geo
     /// </summary>
     public class GlobeCalc : IGlobeCalc
     {
-        public const double EarthRadius = 1852.0 * 60 * 180 / Math.PI;
+        public const double MetersPerDegree = 1852.0 * 60;
+        public const double EarthRadius = MetersPerDegree * 180 / Math.PI;
         const double Rad = Math.PI / 180;
 
         static GlobeCalc _Instance = new GlobeCalc();

@@ -101,9 +101,9 @@ namespace Torrimex.Navsuite.UICanvas
             return null;
         }
 
-        double MetersPerPixel
+        double PixelsPerDegree
         {
-            get { return _MapScale * MetersPerInch / Dpi; }
+            get { return GlobeCalc.MetersPerDegree * Dpi / (_MapScale * MetersPerInch); }
         }
 
         double LonScale
@@ -113,14 +113,14 @@ namespace Torrimex.Navsuite.UICanvas
 
         public Point ToDev(GlobePoint pos)
         {
-            double m = 1852.0 * 60 / MetersPerPixel;
+            double m = PixelsPerDegree;
             return new Point((int)Math.Round(Width / 2 + (pos.Lon - _Centre.Lon) * LonScale * m),
                 (int)Math.Round(Height / 2 - (pos.Lat - _Centre.Lat) * m));
         }
 
         public GlobePoint ToGlobe(Point p)
         {
-            double m = 1852.0 * 60 / MetersPerPixel;
+            double m = PixelsPerDegree;
             return new GlobePoint(_Centre.Lat - (p.Y - Height / 2) / m, _Centre.Lon + (p.X - Width / 2) / m / LonScale);
         }
 

@@ -99,7 +99,7 @@ namespace Torrimex.Navsuite.UICanvas
             int best = -1;
             double bestDist = maxDist.InMeters;
             double k = Math.Cos(pos.Lat * Math.PI / 180);
-            double m = 1852.0 * 60;
+            double m = GlobeCalc.MetersPerDegree;
             for (int i = 0; i < line.Count - 1; i++)
             {
                 GlobePoint a = line[i].Position;

@@ -186,12 +186,8 @@ namespace Torrimex.Navsuite.UICanvas.InteractionHandlers
                 if (vertices.Count == 0)
                 {
                     GlobePoint pos = Canvas.ToGlobe(ev.Location);
-                    IPosition v = null;
+                    IPosition v = _Polyline.Create(pos);
                     int leg = PolylineHelper.NearestLine(_Polyline, pos, Vicinity());
-                    if (leg >= 0 || _Mode != PolylineEditMode.None)
-                    {
-                        v = _Polyline.Create(pos);
-                    }
                     if (leg >= 0)
                     {
                         _Polyline.Insert(leg + 1, v);
@@ -203,6 +199,10 @@ namespace Torrimex.Navsuite.UICanvas.InteractionHandlers
                     else if (_Mode == PolylineEditMode.EditStart)
                     {
                         _Polyline.Prepend(v);
+                    }
+                    else
+                    {
+                        v = null;
                     }
                     if (v != null)
                     {
