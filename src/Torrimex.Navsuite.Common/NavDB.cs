@@ -1,4 +1,4 @@
-// Nothing of the navigation database is used here; RoutePoint.cs names its namespace.
+// Nothing of the navigation database is used here; RoutePointShape.cs names its namespace.
 namespace Torrimex.Navsuite.NavDB
 {
 }

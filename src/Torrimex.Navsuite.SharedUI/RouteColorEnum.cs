@@ -3,7 +3,7 @@ using Torrimex.Navsuite.Common;
 using Torrimex.Navsuite.Geo;
 namespace Torrimex.Navsuite.SharedUI
 {
-    #region RoutePointShapeHandler
+    #region RouteColorEnum
 
     [Obfuscation(Feature = "renaming")]
     public enum RouteColorEnum
