@@ -36,20 +36,20 @@ namespace Torrimex.Navsuite.Tests
             Route route = NewRoute(new[] { At(100, 150), At(300, 150) });
             AddRoute(route);
             Bitmap b = Draw();
-            AssertColour(Line(RouteColorEnum.RouteWptText1), b, 200, 150);
+            AssertColour(Line(RouteColorEnum.RouteLeg), b, 200, 150);
             AssertColour(Fill(RouteColorEnum.RouteWpt), b, 100, 150);
             AssertColour(_Canvas.PenSet[0].Color, b, 100, 138);
 
             _Selection.SelectedRoute = route.ID;
             b = Draw();
-            AssertColour(Line(RouteColorEnum.RouteWptText2), b, 200, 150);
-            AssertColour(Line(RouteColorEnum.RouteWptText2), b, 100, 138);
+            AssertColour(Line(RouteColorEnum.SelectedWpt), b, 200, 150);
+            AssertColour(Line(RouteColorEnum.SelectedWpt), b, 100, 138);
 
             _Selection.SelectedRoutePoint = route.Point(1).ID;
             b = Draw();
-            AssertColour(Line(RouteColorEnum.OriginPoint), b, 200, 150);
-            AssertColour(Line(RouteColorEnum.RouteWpt), b, 100, 138);
-            AssertColour(Line(RouteColorEnum.RouteWptText2), b, 300, 138);
+            AssertColour(Line(RouteColorEnum.SelectedRouteLeg), b, 200, 150);
+            AssertColour(Line(RouteColorEnum.SelectedRouteWpt), b, 100, 138);
+            AssertColour(Line(RouteColorEnum.SelectedWpt), b, 300, 138);
         }
 
         [Fact]
@@ -61,9 +61,9 @@ namespace Torrimex.Navsuite.Tests
             _Voyage.CurrentRoutePointID = route.Point(2).ID;
             _Voyage.Origin = At(200, 280);
             Bitmap b = Draw();
-            AssertColour(Line(RouteColorEnum.ActiveRouteWptPrevious), b, 80, 150);
-            AssertColour(Line(RouteColorEnum.ActiveRouteWptCurrent), b, 160, 150);
-            AssertColour(Line(RouteColorEnum.RouteWptText1), b, 240, 150);
+            AssertColour(Line(RouteColorEnum.ActiveRouteLegCurrent), b, 80, 150);
+            AssertColour(Line(RouteColorEnum.ActiveRouteLegFuture), b, 160, 150);
+            AssertColour(Line(RouteColorEnum.RouteLeg), b, 240, 150);
             AssertColour(Fill(RouteColorEnum.RouteWpt), b, 40, 150);
             AssertColour(Fill(RouteColorEnum.ActiveRouteWptPrevious), b, 120, 150);
             AssertColour(Fill(RouteColorEnum.ActiveRouteWptCurrent), b, 200, 150);

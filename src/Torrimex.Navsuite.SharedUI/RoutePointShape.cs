@@ -270,7 +270,7 @@ namespace Torrimex.Navsuite.SharedUI
 					if (waypointOnRoute == null)
 					{
 						// should not be seen
-						g.Pen = routeResources.GetSharedPen(RouteColorEnum.TextEditedNew);
+						g.Pen = routeResources.GetSharedPen(RouteColorEnum.BrokenWaypointLink);
 						g.DrawCross(pos, 3, true);
 					}
 					else
@@ -279,7 +279,7 @@ namespace Torrimex.Navsuite.SharedUI
 						if (! waypointPosition.ExactlyEquals(Position) && ! waypointPosition.IsZero)
 						{
 							// draw a line showing movement
-							g.Pen = routeResources.GetSharedPen(RouteColorEnum.TextEditedOld);
+							g.Pen = routeResources.GetSharedPen(RouteColorEnum.WaypointLink);
 							g.Arrow = new ArrowParam(-3, 2, 0.5f);
 							g.DrawLine(pos, waypointPosition);
 						}
@@ -308,7 +308,7 @@ namespace Torrimex.Navsuite.SharedUI
 	
 				if (_LinkID != Guid.Empty)
 				{
-					g.Pen = routeResources.GetSharedPen(RouteColorEnum.TextEditedNew);
+					g.Pen = routeResources.GetSharedPen(RouteColorEnum.BrokenWaypointLink);
 					g.Brush = null;
 					g.DrawCircle(pos, 3);
 				}
@@ -366,7 +366,7 @@ namespace Torrimex.Navsuite.SharedUI
 			
 			if (Highlight == HighlightMode.Selection)
 			{
-				pen = rr.GetSharedPen(RouteColorEnum.RouteWptText2);
+				pen = rr.GetSharedPen(RouteColorEnum.SelectedWpt);
 				text = rr.GetSharedBrush(RouteColorEnum.TextSelectedWpt);
 			}
 			else if (_RouteShape.ID == selectionHandler.Edited)
@@ -375,38 +375,38 @@ namespace Torrimex.Navsuite.SharedUI
 				{
 					if (localReference)
 					{
-						pen = rr.GetSharedPen(RouteColorEnum.ActiveRouteWptFuture);
+						pen = rr.GetSharedPen(RouteColorEnum.EditRouteNew);
 						text = rr.GetSharedBrush(RouteColorEnum.TextEditedNew);
 					}
 					else
 					{
-						pen = rr.GetSharedPen(RouteColorEnum.ActiveRouteWptNext);
+						pen = rr.GetSharedPen(RouteColorEnum.EditRouteOld);
 						text = rr.GetSharedBrush(RouteColorEnum.TextEditedOld);
 					}
 				}
 				else
 				{
 					// indicate that waypoint being edited by some other view
-					pen = rr.GetSharedPen(RouteColorEnum.TextRouteWptNumber);
+					pen = rr.GetSharedPen(RouteColorEnum.EditRouteRemote);
 					text = rr.GetSharedBrush(RouteColorEnum.TextEditedOld);
 				}
 			}
 			// highlighting the selected route and waypoint takes precedence over route and leg selection
 			else if (_RoutePointID == selectionHandler.SelectedRoutePoint)
 			{
-				pen = rr.GetSharedPen(RouteColorEnum.RouteWptText2);
+				pen = rr.GetSharedPen(RouteColorEnum.SelectedWpt);
 				text = rr.GetSharedBrush(RouteColorEnum.TextSelectedWpt);
 			}
 			else if (_RouteShape.ID == selectionHandler.SelectedRoute)
 			{
 				if (selectionHandler.SelectedRoutePoint == Guid.Empty)
 				{
-					pen = rr.GetSharedPen(RouteColorEnum.RouteWptText2);
+					pen = rr.GetSharedPen(RouteColorEnum.SelectedWpt);
 					text = rr.GetSharedBrush(RouteColorEnum.TextSelectedWpt);
 				}
 				else
 				{
-					pen = rr.GetSharedPen(RouteColorEnum.RouteWpt);
+					pen = rr.GetSharedPen(RouteColorEnum.SelectedRouteWpt);
 					text = rr.GetSharedBrush(RouteColorEnum.TextSelectedRouteWpt);
 				}
 			}

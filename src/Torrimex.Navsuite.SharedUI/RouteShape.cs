@@ -520,19 +520,19 @@ namespace Torrimex.Navsuite.SharedUI
             Pen pen;
             if (routePointRank != RoutePointRank.None)
             {
-                RouteColorEnum colour = RouteColorEnum.RouteWptText1;
+                RouteColorEnum colour = RouteColorEnum.RouteLeg;
                 switch (routePointRank)
                 {
                     case RoutePointRank.Current:
                     case RoutePointRank.CurrentNoPrev:
-                        colour = RouteColorEnum.ActiveRouteWptCurrent;
+                        colour = RouteColorEnum.ActiveRouteLegFuture;
                         break;
                     case RoutePointRank.Previous:
-                        colour = RouteColorEnum.ActiveRouteWptPrevious;
+                        colour = RouteColorEnum.ActiveRouteLegCurrent;
                         break;
                     case RoutePointRank.PassedNext:
                     case RoutePointRank.Passed:
-                        colour = RouteColorEnum.ActiveRouteWptPast;
+                        colour = RouteColorEnum.ActiveRouteLegPast;
                         break;
                 }
                 pen = r.GetSharedPen(colour);
@@ -541,27 +541,27 @@ namespace Torrimex.Navsuite.SharedUI
             {
                 if (s.EditedBy == Canvas.ViewHandler)
                 {
-                    pen = r.GetSharedPen(RouteColorEnum.ActiveRouteWptNext);
+                    pen = r.GetSharedPen(RouteColorEnum.EditRouteOld);
                 }
                 else
                 {
-                    pen = r.GetSharedPen(RouteColorEnum.TextRouteWptNumber);
+                    pen = r.GetSharedPen(RouteColorEnum.EditRouteRemote);
                 }
             }
             else if (ID == s.SelectedRoute)
             {
                 if (s.SelectedRoutePoint == Guid.Empty)
                 {
-                    pen = r.GetSharedPen(RouteColorEnum.RouteWptText2);
+                    pen = r.GetSharedPen(RouteColorEnum.SelectedWpt);
                 }
                 else
                 {
-                    pen = r.GetSharedPen(RouteColorEnum.OriginPoint);
+                    pen = r.GetSharedPen(RouteColorEnum.SelectedRouteLeg);
                 }
             }
             else
             {
-                pen = r.GetSharedPen(RouteColorEnum.RouteWptText1);
+                pen = r.GetSharedPen(RouteColorEnum.RouteLeg);
             }
             return pen;
         }
