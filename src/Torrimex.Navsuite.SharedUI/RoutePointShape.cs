@@ -63,7 +63,7 @@ namespace Torrimex.Navsuite.SharedUI
 		{
 			for (int i=0; i < _RouteShape.Count; i++)
 			{
-				if ((object)_RouteShape[i] == (object)this)
+				if (_RouteShape[i] == this)
 				{
 					return i;
 				}
@@ -252,10 +252,10 @@ namespace Torrimex.Navsuite.SharedUI
 				Brush textBrush;
 				bool drawLabel = GetPenAndBrush(rank, route, out pen, out fill, out textBrush);
 	
-				bool drawnRoutePoint = _WaypointID != Guid.Empty;
+				bool linkedToWaypoint = _WaypointID != Guid.Empty;
 				
 				g.Pen = pen;
-				g.Brush = drawnRoutePoint ? null : fill;
+				g.Brush = linkedToWaypoint ? null : fill;
 				g.DrawCircle(pos, Radius);
 
 				if (drawLabel)
@@ -263,7 +263,7 @@ namespace Torrimex.Navsuite.SharedUI
 					DrawLabel(g, rank, textBrush);
 				}
 				
-				if (drawnRoutePoint)
+				if (linkedToWaypoint)
 				{
 					Layer layer;
 					UserObjectShape waypointOnRoute = (UserObjectShape) _RouteShape.Canvas.FindFirst(new SearchByUserObjectID(_WaypointID), out layer);
@@ -294,11 +294,11 @@ namespace Torrimex.Navsuite.SharedUI
 								Graphics graphics = g.Graphics;
 								string text = "MOB " + userObject.Position.ToString();
 								SizeF textSize=graphics.MeasureString(text, g.Font);
-                                Size boxSize = _RouteShape.Canvas.Size;
+                                Size canvasSize = _RouteShape.Canvas.Size;
 								int width = (int)textSize.Width;
 								int height = (int)textSize.Height;
-                                int x = (boxSize.Width - width) >> 1;
-                                int y = boxSize.Height - height - 10;
+                                int x = (canvasSize.Width - width) >> 1;
+                                int y = canvasSize.Height - height - 10;
                                 graphics.FillRectangle(Brushes.White, x, y, width, height);
                                 graphics.DrawString(text, g.Font, Brushes.Black, x, y);
 							}

@@ -250,7 +250,7 @@ namespace Torrimex.Navsuite.SharedUI
             }
         }
 
-        public System.Drawing.Pen DefaultPen
+        public Pen DefaultPen
         {
             get { return _Canvas.PenSet[_DefaultPenIndex]; }
         }
@@ -452,8 +452,7 @@ namespace Torrimex.Navsuite.SharedUI
                     }
                     if (!isVoyageOriginDestination)
                     {
-                        GlobePoint pos = from.Position;
-                        isVoyageOriginDestination = pos.ExactlyEquals(voyageOrigin) && to.Position.ExactlyEquals(voyageDestination);
+                        isVoyageOriginDestination = from.Position.ExactlyEquals(voyageOrigin) && to.Position.ExactlyEquals(voyageDestination);
                     }
                 }
                 g.Arrow = null;
@@ -492,11 +491,11 @@ namespace Torrimex.Navsuite.SharedUI
                         RouteEditIH editHandler = (RouteEditIH)_Canvas.ViewHandler.CurrentInteractionHandler.Get(typeof(RouteEditIH));
                         if (editHandler != null)
                         {
-                            int anchor = editHandler.Mode == PolylineEditMode.EditEnd ? n : editHandler.Mode == PolylineEditMode.EditStart ? 0 : NoArrows;
-                            if (anchor != NoArrows && _RoutePoints.Count > 0)
+                            int anchor = editHandler.Mode == PolylineEditMode.EditEnd ? n : editHandler.Mode == PolylineEditMode.EditStart ? 0 : -1;
+                            if (anchor != -1 && _RoutePoints.Count > 0)
                             {
                                 GlobePoint mouse = _Canvas.CursorPosition();
-                                GlobeLine line = new GlobeLine(((IPolyline)this)[anchor].Position, mouse);
+                                GlobeLine line = new GlobeLine(this[anchor].Position, mouse);
                                 g.Pen = Pens.DarkRed;
                                 line.Draw(g);
                             }
@@ -656,7 +655,6 @@ namespace Torrimex.Navsuite.SharedUI
                 }
                 // Allow snapping to same point as another route point.
                 RoutePointShape rp = (RoutePointShape)shape;
-                rp.FindIndex();
                 GlobePoint v = rp.Position;
                 int i = RouteShape.Count;
                 while (i-- > 0)
